@@ -9,7 +9,6 @@ namespace ManoMachine.Emulator.Emulator
     using ManoMachine.Emulator.CPU;
 
     using ElvaVio.Util;
-    using ElvaVio.Util.EnumX;
 
     /// <summary>
     /// Runs one instruction per call to NextStep through timing steps T0 to T3. Each step saves a
@@ -137,14 +136,14 @@ namespace ManoMachine.Emulator.Emulator
 
         private void DoT0()
         {
-            Cpu.ComputerRegisters[Registers.MAR] = Cpu.ComputerRegisters[Registers.PC];
+            Cpu.ComputerRegisters[Registers.AR] = Cpu.ComputerRegisters[Registers.PC];
             this.SaveCurrentT("T0");
         }
 
         private void DoT1()
         {
-            short data = Memory.Read((ushort)Cpu.ComputerRegisters[Registers.MAR], AddressModes.Direct);
-            Cpu.ComputerRegisters[Registers.MBR] = data;
+            short data = Memory.Read((ushort)Cpu.ComputerRegisters[Registers.AR], AddressModes.Direct);
+            Cpu.ComputerRegisters[Registers.IR] = data;
             var hexData = Convert.ToString(data, 16);
             // Example: 0x0123 gives "123", which becomes "0123". Lower case matches the 'a' to 'e'
             // cases in DoT3.
@@ -159,12 +158,12 @@ namespace ManoMachine.Emulator.Emulator
 
         private void DoT2()
         {
-            short instruction = Cpu.ComputerRegisters[Registers.MBR];
+            short instruction = Cpu.ComputerRegisters[Registers.IR];
 
             // I
             SetFlag(instruction.GetBits(16), Flags.I);
 
-            Cpu.ComputerRegisters[Registers.MAR] = instruction.GetBits(1, 12);
+            Cpu.ComputerRegisters[Registers.AR] = instruction.GetBits(1, 12);
 
             this.SaveCurrentT("T2");
         }
@@ -183,9 +182,9 @@ namespace ManoMachine.Emulator.Emulator
 
             if (Cpu.ComputerFlags[Flags.I])
             {
-                // Indirect addressing replaces MAR with the word it points at. The extra T3
+                // Indirect addressing replaces AR with the word it points at. The extra T3
                 // snapshot is taken only in this case.
-                Cpu.ComputerRegisters[Registers.MAR] = Memory.Read((ushort)Cpu.ComputerRegisters[Registers.MAR], AddressModes.Indirect);
+                Cpu.ComputerRegisters[Registers.AR] = Memory.Read((ushort)Cpu.ComputerRegisters[Registers.AR], AddressModes.Indirect);
 
                 this.SaveCurrentT("T3");
             }
