@@ -26,6 +26,7 @@ C,      DEC 5
 
         DEC 40000
 A, B,   LDA X
+        ORG 1000
 X,      HEX 1";
 
         private static Tuple<ushort, short> Word(int address, int word)
@@ -56,6 +57,7 @@ X,      HEX 1";
                 {
                     Tuple.Create(1, "invalid label"), Tuple.Create(2, "invalid mnemonic"),
                     Tuple.Create(4, "the number is out of range"), Tuple.Create(5, "more than comma is detected"),
+                    Tuple.Create(6, "invalid origin"),
                 },
                 result.Errors);
 

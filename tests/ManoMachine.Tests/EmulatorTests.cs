@@ -31,6 +31,17 @@ namespace ManoMachine.Tests
             return emulator;
         }
 
+        /// <summary>
+        /// Steps until HLT, with a bound so that a wrong jump fails the test instead of looping.
+        /// </summary>
+        private static void RunToHalt(Emulator.Emulator.Emulator emulator)
+        {
+            for (int i = 0; i < 100 && !emulator.NextStep(); i++)
+            {
+            }
+            Assert.True(emulator.IsHalted);
+        }
+
         private short Word(string symbol)
         {
             var address = _program.SymbolsTable.Single(s => s.Item1 == symbol).Item2;
@@ -91,6 +102,87 @@ S,      DEC 0");
             Assert.Equal(new[] { "T0", "T1", "T2", "T4" }, emulator.InstructionHistory[2].TsHistory.Select(c => c.TName));
             Assert.Equal("7001", emulator.InstructionHistory[2].InstructionMachineCode);
             Assert.Equal(0, emulator.InstructionHistory[1].LastCpu.ComputerRegisters[Registers.AC]);
+        }
+
+        [Fact]
+        public void IndirectAddressingAndSubroutineReturn()
+        {
+            var emulator = Load(@"
+        ORG 100
+        LDA PTR I
+        BSA SUB
+        STA PTR I   / VAL doubled
+        HLT
+PTR,    HEX 108
+SUB,    HEX 0
+        ADD VAL
+        BUN SUB I
+VAL,    DEC 7");
+            RunToHalt(emulator);
+
+            Assert.Equal(0x104, Register(Registers.PC));
+            Assert.Equal(14, Register(Registers.AC));
+            Assert.Equal(14, Word("VAL"));
+            Assert.Equal(0x102, Word("SUB"));
+        }
+
+        [Fact]
+        public void InputAndOutputMoveTheLowByte()
+        {
+            var emulator = Load("LDA W\nINP\nOUT\nHLT\nW, HEX 1200");
+            Cpu.Current.ComputerRegisters[Registers.INPR] = 0x41;
+            Cpu.Current.ComputerFlags[Flags.FGI] = true;
+            RunToHalt(emulator);
+
+            Assert.Equal(0x1241, Register(Registers.AC));
+            Assert.Equal(0x41, Register(Registers.OUTR));
+            Assert.False(Cpu.Current.ComputerFlags[Flags.FGI]);
+        }
+
+        [Fact]
+        public void CirculatesPassThroughE()
+        {
+            var emulator = Load("CLE\nLDA ONE\nCIR\nCIR\nCIR\nCIL\nCIL\nCIL\nHLT\nONE, DEC 1");
+            emulator.NextStep();
+            emulator.NextStep();
+
+            // The third CIR shifts a negative AC, whose copied sign bit has to give way to E.
+            foreach (var expected in new[] { Tuple.Create(0, true), Tuple.Create(-0x8000, false), Tuple.Create(0x4000, false),
+                Tuple.Create(-0x8000, false), Tuple.Create(0, true), Tuple.Create(1, false) })
+            {
+                emulator.NextStep();
+                Assert.Equal(expected.Item1, Register(Registers.AC));
+                Assert.Equal(expected.Item2, Cpu.Current.ComputerFlags[Flags.E]);
+            }
+        }
+
+        [Fact]
+        public void SkipInstructionsSkipOnlyWhenTheirConditionHolds()
+        {
+            var emulator = Load(@"
+        ORG 100
+        LDA NEG
+        SPA         / no skip
+        ISZ CNT
+        SNA
+        HLT
+        CLA
+        SPA         / zero counts as plus
+        HLT
+        SZA
+        HLT
+        CLE
+        SZE
+        HLT
+        SKI         / FGI clear: no skip
+        ISZ CNT
+        HLT
+NEG,    DEC -5
+CNT,    DEC 0");
+            RunToHalt(emulator);
+
+            Assert.Equal(0x110, Register(Registers.PC));
+            Assert.Equal(2, Word("CNT"));
         }
     }
 }

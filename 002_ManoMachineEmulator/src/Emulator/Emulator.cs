@@ -184,7 +184,7 @@ namespace ManoMachine.Emulator.Emulator
             {
                 // Indirect addressing replaces AR with the word it points at. The extra T3
                 // snapshot is taken only in this case.
-                Cpu.ComputerRegisters[Registers.AR] = Memory.Read((ushort)Cpu.ComputerRegisters[Registers.AR], AddressModes.Indirect);
+                Cpu.ComputerRegisters[Registers.AR] = Memory.Read((ushort)Cpu.ComputerRegisters[Registers.AR], AddressModes.Direct);
 
                 this.SaveCurrentT("T3");
             }

@@ -84,36 +84,32 @@ namespace ManoMachine.Emulator.Emulator
         }
 
         /// <summary>
-        /// Circulate right: the old E goes into bit 16 and E is then read from bit 1 of the shifted
-        /// value.
+        /// Circulate right: bit 1 of AC goes into E, and the old E goes into bit 16.
         /// </summary>
         public static void CIR(Emulator context)
         {
             var tempE = context.Cpu.ComputerFlags[CPU.Flags.E];
             var tempAc = context.Cpu.ComputerRegisters[CPU.Registers.AC];
+            context.Cpu.ComputerFlags[CPU.Flags.E] = tempAc.GetBits(1) == 1;
             // Shifting a short right copies the sign bit, so bit 16 has to be set from E
             // afterwards.
             tempAc >>= 1;
             tempAc = (short)tempAc.SetBit(16, tempE);
-            tempE = tempAc.GetBits(1) == 1;
             context.Cpu.ComputerRegisters[CPU.Registers.AC] = tempAc;
-            context.Cpu.ComputerFlags[CPU.Flags.E] = tempE;
             context.SaveCurrentT("T4");
         }
 
         /// <summary>
-        /// Circulate left: the old E goes into bit 1 and E is then read from bit 16 of the shifted
-        /// value.
+        /// Circulate left: bit 16 of AC goes into E, and the old E goes into bit 1.
         /// </summary>
         public static void CIL(Emulator context)
         {
             var tempE = context.Cpu.ComputerFlags[CPU.Flags.E];
             var tempAc = context.Cpu.ComputerRegisters[CPU.Registers.AC];
+            context.Cpu.ComputerFlags[CPU.Flags.E] = tempAc.GetBits(16) == 1;
             tempAc <<= 1;
             tempAc = (short)tempAc.SetBit(1, tempE);
-            tempE = tempAc.GetBits(16) == 1;
             context.Cpu.ComputerRegisters[CPU.Registers.AC] = tempAc;
-            context.Cpu.ComputerFlags[CPU.Flags.E] = tempE;
             context.SaveCurrentT("T4");
         }
 
@@ -187,7 +183,7 @@ namespace ManoMachine.Emulator.Emulator
         {
             // Bits 1 to 8 of AC take the value from INPR, and clearing FGI marks the input as
             // taken.
-            context.Cpu.ComputerRegisters[CPU.Registers.AC].SetBits(context.Cpu.ComputerRegisters[CPU.Registers.INPR], 1, 8);
+            context.Cpu.ComputerRegisters[CPU.Registers.AC] = context.Cpu.ComputerRegisters[CPU.Registers.AC].SetBits(context.Cpu.ComputerRegisters[CPU.Registers.INPR], 1, 8);
             context.Cpu.ComputerFlags[CPU.Flags.FGI] = false;
             context.SaveCurrentT("T4");
         }
@@ -196,7 +192,7 @@ namespace ManoMachine.Emulator.Emulator
         {
             // Bits 1 to 8 of OUTR take the value from AC, and clearing FGO marks the output as
             // busy.
-            context.Cpu.ComputerRegisters[CPU.Registers.OUTR].SetBits(context.Cpu.ComputerRegisters[CPU.Registers.AC], 1, 8);
+            context.Cpu.ComputerRegisters[CPU.Registers.OUTR] = context.Cpu.ComputerRegisters[CPU.Registers.OUTR].SetBits(context.Cpu.ComputerRegisters[CPU.Registers.AC], 1, 8);
             context.Cpu.ComputerFlags[CPU.Flags.FGO] = false;
             context.SaveCurrentT("T4");
         }

@@ -37,9 +37,8 @@ namespace ManoMachine.Assembler.Mnemonics.Descriptors
                     case "ORG":
                         var origin = Int32.Parse(number, System.Globalization.NumberStyles.HexNumber);
                         
-                        // Origins run from 0 to 0x1000 inclusive; the upper bound is one past the
-                        // last 12-bit address.
-                        if (origin > 0x1000 || origin < 0)
+                        // Origins run from 0 to 0xFFF, the last 12-bit address.
+                        if (origin > 0xFFF || origin < 0)
                             throw new AssemblerException("invalid origin", assemblyLine);
                         return true;
                     case "DEC":
