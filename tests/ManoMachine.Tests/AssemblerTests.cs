@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using ManoMachine.Assembler;
 using Xunit;
 
 namespace ManoMachine.Tests
