@@ -13,7 +13,6 @@ namespace ManoMachine.Common
 
         public short this[int address]
         {
-            get { return _words[(ushort)address]; }
             set { _words[(ushort)address] = value; }
         }
 

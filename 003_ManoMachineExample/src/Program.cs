@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ManoMachine.Assembler;
-using ManoMachine.Emulator.CPU;
 
 namespace ManoMachine.Example
 {
