@@ -184,37 +184,30 @@ namespace ManoMachine.Assembler
 
                 var instruction = assemblyLine.InstructionParts[0];
 
-                // A label on an ORG or END line is recorded as a symbol and advances loc as a
-                // normal word; only unlabeled ORG and END are handled specially.
-                if (String.IsNullOrWhiteSpace(assemblyLine.Label))
+                // A label takes the current location before loc moves; for example, after ORG
+                // 100, "A, DEC 5" gives A = 0x100. ORG and END act the same with or without a
+                // label, as they do in pass 2.
+                if (!String.IsNullOrWhiteSpace(assemblyLine.Label))
                 {
-                    // this line has no label
-                    if (String.Compare(instruction, "Org", StringComparison.OrdinalIgnoreCase) == 0)
-                    {
-                        var desc = assemblyLine.MnemonicDescriptor as PSIDescriptor;
-                        var origin = desc.GetNumber(assemblyLine);
-
-                        loc = origin;
-                    }
-                    else if (String.Compare(instruction, "End", StringComparison.OrdinalIgnoreCase) == 0)
-                    {
-                        break;
-                    }
-                    else
-                    {
-                        loc++;
-                    }
-
-                    continue;
+                    var symbol = assemblyLine.Label;
+                    SymbolsTable.Insert(symbol, (ushort)loc);
                 }
 
-                var symbol = assemblyLine.Label;
+                if (String.Compare(instruction, "Org", StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    var desc = assemblyLine.MnemonicDescriptor as PSIDescriptor;
+                    var origin = desc.GetNumber(assemblyLine);
 
-                // A label takes the current location before loc advances; for example, after ORG
-                // 100, "A, DEC 5" gives A = 0x100.
-                SymbolsTable.Insert(symbol, (ushort)loc);
-
-                loc++;
+                    loc = origin;
+                }
+                else if (String.Compare(instruction, "End", StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    break;
+                }
+                else
+                {
+                    loc++;
+                }
             }
         }
 

@@ -12,7 +12,7 @@ namespace ManoMachine.Tests
 
         CMA
         OUT
-        ORG 10
+D,      ORG 10      / a label on ORG does not move the words after it
 A,      DEC -2
 B,      HEX 1F
 C,      DEC 5
@@ -38,7 +38,7 @@ X,      HEX 1";
             var result = new Assembler.Assembler().Assemble(Program, false);
 
             Assert.Empty(result.Errors);
-            Assert.Equal(new[] { Tuple.Create("A", (ushort)0x10), Tuple.Create("B", (ushort)0x11), Tuple.Create("C", (ushort)0x12) },
+            Assert.Equal(new[] { Tuple.Create("D", (ushort)0x24), Tuple.Create("A", (ushort)0x10), Tuple.Create("B", (ushort)0x11), Tuple.Create("C", (ushort)0x12) },
                 result.SymbolsTable);
             Assert.Equal(new[] { Word(0x20, 0x2010), Word(0x21, 0x9011), Word(0x22, 0x7200), Word(0x23, 0xF400),
                     Word(0x10, 0xFFFE), Word(0x11, 0x001F), Word(0x12, 5) },

@@ -59,11 +59,11 @@ namespace ManoMachine.Tests
             var emulator = Load(@"
         ORG 100
         LDA X
-        ADD Y       / 3 + 4
+        ADD Y       / 3 - 4
         AND M
         STA R
         CLA
-LOP,    ADD Y       / three times
+LOP,    ADD Y       / three times; from the second on FFFC carries into E
         ISZ CNT
         BUN LOP
         INC
@@ -71,7 +71,7 @@ LOP,    ADD Y       / three times
         STA S
         HLT
 X,      DEC 3
-Y,      DEC 4
+Y,      DEC -4
 M,      HEX FF
 R,      DEC 0
 CNT,    DEC -3
@@ -79,10 +79,11 @@ S,      DEC 0");
             emulator.RunToEnd();
 
             Assert.True(emulator.IsHalted);
-            Assert.Equal(-14, Register(Registers.AC));
-            Assert.Equal(7, Word("R"));
+            Assert.Equal(10, Register(Registers.AC));
+            Assert.True(Cpu.Current.ComputerFlags[Flags.E]);
+            Assert.Equal(0xFF, Word("R"));
             Assert.Equal(0, Word("CNT"));
-            Assert.Equal(-14, Word("S"));
+            Assert.Equal(10, Word("S"));
         }
 
         [Fact]

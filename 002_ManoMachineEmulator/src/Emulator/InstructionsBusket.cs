@@ -256,11 +256,11 @@ namespace ManoMachine.Emulator.Emulator
             context.SaveCurrentT("T4");
             var dr = context.Cpu.ComputerRegisters[CPU.Registers.DR];
             var ac = context.Cpu.ComputerRegisters[CPU.Registers.AC];
-            // The checked add throws on overflow; E then records the overflow and AC keeps the
-            // wrapped sum. For example 30000 + 10000 gives -25536 with E set.
+            // The checked add of the unsigned words throws on a carry out of bit 16; E then
+            // records the carry and AC keeps the wrapped sum. For example -1 + 1 gives 0 with E set.
             try
             {
-                context.Cpu.ComputerRegisters[CPU.Registers.AC] = checked((short)(dr + ac));
+                context.Cpu.ComputerRegisters[CPU.Registers.AC] = (short)checked((ushort)((dr & 0xFFFF) + (ac & 0xFFFF)));
                 context.Cpu.ComputerFlags[CPU.Flags.E] = false;
                 context.SaveCurrentT("T5");
             }
