@@ -16,7 +16,7 @@ namespace ManoMachine.Emulator
         /// One shared instance holds all 4096 words, so every caller of Current reads and writes
         /// the same memory.
         /// </summary>
-        private static Memory memoryInastance = new Memory();
+        private static Memory memoryInstance = new Memory();
 
         #endregion Static Fields
 
@@ -46,7 +46,7 @@ namespace ManoMachine.Emulator
 
         public static Memory Current
         {
-            get { return memoryInastance; }
+            get { return memoryInstance; }
         }
 
         #endregion Public Properties
