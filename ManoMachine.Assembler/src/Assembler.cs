@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using System.Linq;
 using ManoMachine.Assembler.Exceptions;
 using ManoMachine.Assembler.Mnemonics;
 using ManoMachine.Assembler.Mnemonics.Descriptors;
@@ -189,8 +188,7 @@ namespace ManoMachine.Assembler
                 // label, as they do in pass 2.
                 if (!String.IsNullOrWhiteSpace(assemblyLine.Label))
                 {
-                    var symbol = assemblyLine.Label;
-                    SymbolsTable.Insert(symbol, (ushort)loc);
+                    SymbolsTable.Insert(assemblyLine.Label, (ushort)loc);
                 }
 
                 if (String.Compare(instruction, "Org", StringComparison.OrdinalIgnoreCase) == 0)
@@ -258,9 +256,9 @@ namespace ManoMachine.Assembler
                     var address = SymbolsTable.GetAddress(symbol);
                     var indirect = (ushort)(desc.GetIndirectMemory(assemblyLine) ? 1 : 0);
 
-                    indirect = (ushort)BitHelper.SetBits(0, (int)indirect, 1, 16, 1);
-                    instructionCode = (ushort)BitHelper.SetBits(0, (int)instructionCode, 1, 13, 3);
-                    address = (ushort)BitHelper.SetBits(0, (int)address, 1, 1, 12);
+                    indirect = (ushort)BitHelper.SetBits(0, indirect, 1, 16, 1);
+                    instructionCode = (ushort)BitHelper.SetBits(0, instructionCode, 1, 13, 3);
+                    address = (ushort)BitHelper.SetBits(0, address, 1, 1, 12);
 
                     var instruction = indirect | instructionCode | address;
 

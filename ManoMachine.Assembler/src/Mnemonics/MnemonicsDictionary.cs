@@ -63,8 +63,7 @@ namespace ManoMachine.Assembler.Mnemonics
             if (!Mnemonics.ContainsKey(upperMnemonicCode))
                 return null;
 
-            var descriptor = Mnemonics[upperMnemonicCode];
-            return descriptor;
+            return Mnemonics[upperMnemonicCode];
         }
     }
 }

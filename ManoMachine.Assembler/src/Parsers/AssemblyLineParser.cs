@@ -41,7 +41,7 @@ namespace ManoMachine.Assembler.Parsers
 
             if (parts.Length > 2)
             {
-                throw new AssemblerException($"more than comma is detected", assemblyLine);
+                throw new AssemblerException("more than comma is detected", assemblyLine);
             }
             else if (parts.Length == 2)
             {
@@ -54,7 +54,7 @@ namespace ManoMachine.Assembler.Parsers
             }
             else
             {
-                throw new AssemblerException($"unexpected format is detected", assemblyLine);
+                throw new AssemblerException("unexpected format is detected", assemblyLine);
             }
 
             // Label = [a-zA-Z][a-zA-Z0-9]?[a-zA-Z0-9]?

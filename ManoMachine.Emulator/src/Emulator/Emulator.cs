@@ -81,10 +81,6 @@ namespace ManoMachine.Emulator.Emulator
                 DoT3();
                 return false;
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 // The cycle is added in finally, so a step that throws still leaves its snapshots
@@ -170,8 +166,6 @@ namespace ManoMachine.Emulator.Emulator
 
         private void DoT3()
         {
-            /// Reference intruction
-
             if (InstructionsBusket.RegisterInstruction.ContainsKey(CurrentInstructionString))
             {
                 // Whole-word register instructions run here and skip the indirect read and the
@@ -189,9 +183,9 @@ namespace ManoMachine.Emulator.Emulator
                 this.SaveCurrentT("T3");
             }
 
-            var param1 = CurrentInstructionString[0];
+            var operationDigit = CurrentInstructionString[0];
 
-            switch (param1)
+            switch (operationDigit)
             {
                 case '0':
                 case '8':
@@ -236,14 +230,14 @@ namespace ManoMachine.Emulator.Emulator
             switch (flags)
             {
                 case Flags.E:
-                    Cpu.ComputerFlags[Flags.E] = (value == 0 ? 0 : 1) != 0;
+                    Cpu.ComputerFlags[Flags.E] = value != 0;
                     break;
                 case Flags.I:
                     // Any nonzero bit value sets the flag.
-                    Cpu.ComputerFlags[Flags.I] = (value == 0 ? 0 : 1) != 0;
+                    Cpu.ComputerFlags[Flags.I] = value != 0;
                     break;
                 case Flags.S:
-                    Cpu.ComputerFlags[Flags.S] = (value == 0 ? 0 : 1) != 0;
+                    Cpu.ComputerFlags[Flags.S] = value != 0;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("flags");

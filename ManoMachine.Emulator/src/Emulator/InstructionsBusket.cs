@@ -5,8 +5,6 @@ namespace ManoMachine.Emulator.Emulator
     using System;
     using System.Collections.Generic;
 
-    using ManoMachine.Common;
-
     using ElvaVio.Util;
 
     #endregion Using Directives
@@ -94,7 +92,7 @@ namespace ManoMachine.Emulator.Emulator
             // Shifting a short right copies the sign bit, so bit 16 has to be set from E
             // afterwards.
             tempAc >>= 1;
-            tempAc = (short)tempAc.SetBit(16, tempE);
+            tempAc = tempAc.SetBit(16, tempE);
             context.Cpu.ComputerRegisters[CPU.Registers.AC] = tempAc;
             context.SaveCurrentT("T4");
         }
@@ -108,7 +106,7 @@ namespace ManoMachine.Emulator.Emulator
             var tempAc = context.Cpu.ComputerRegisters[CPU.Registers.AC];
             context.Cpu.ComputerFlags[CPU.Flags.E] = tempAc.GetBits(16) == 1;
             tempAc <<= 1;
-            tempAc = (short)tempAc.SetBit(1, tempE);
+            tempAc = tempAc.SetBit(1, tempE);
             context.Cpu.ComputerRegisters[CPU.Registers.AC] = tempAc;
             context.SaveCurrentT("T4");
         }

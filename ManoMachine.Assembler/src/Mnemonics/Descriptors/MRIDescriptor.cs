@@ -39,14 +39,12 @@ namespace ManoMachine.Assembler.Mnemonics.Descriptors
 
         public string GetSymbolicAddress(AssemblyLine assemblyLine)
         {
-            var symbolicAddress = assemblyLine.InstructionParts[1];
-            return symbolicAddress;
+            return assemblyLine.InstructionParts[1];
         }
 
         public bool GetIndirectMemory(AssemblyLine assemblyLine)
         {
-            var indirect = (assemblyLine.InstructionParts.Length == 3);
-            return indirect;
+            return assemblyLine.InstructionParts.Length == 3;
         }
     }
 }
